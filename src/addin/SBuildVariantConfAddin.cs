@@ -54,6 +54,23 @@ namespace TI
         {
         }
 				
+		/// <summary>Implements the OnStartupComplete method of the IDTExtensibility2 interface.Receives notification that the host application has completed loading.</summary>
+		/// <param term='custom'>Array of parameters that are host application specific.</param>
+		/// <seealso class='IDTExtensibility2'></seealso>		
+        public void OnStartupComplete(ref System.Array custom)
+        {
+            object missing = System.Reflection.Missing.Value;
+            CommandBar standardBar = appExcel.CommandBars["Standard"];
+            btnImport = (CommandBarButton)standardBar.Controls.Add(MsoControlType.msoControlButton, missing, missing, missing, true);
+            btnImport.Caption = "Import Variant Conf";
+            btnImport.Style = MsoButtonStyle.msoButtonCaption;
+            btnImport.Click += new _CommandBarButtonEvents_ClickEventHandler(btnImport_Click);
+            btnExport = (CommandBarButton)standardBar.Controls.Add(MsoControlType.msoControlButton, missing, missing, missing, true);
+            btnExport.Caption = "Export Variant Conf";
+            btnExport.Style = MsoButtonStyle.msoButtonCaption;
+            btnExport.Click += new _CommandBarButtonEvents_ClickEventHandler(btnExport_Click);
+        }
+
 		/// <summary>Implements the OnBeginShutdown method of the IDTExtensibility2 interface.Receives notification that the host application is being unloaded.</summary>
 		/// <param term='custom'>Array of parameters that are host application specific.</param>
 		/// <seealso class='IDTExtensibility2'></seealso>		
