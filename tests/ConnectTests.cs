@@ -21,7 +21,7 @@ Target                                              arm sim
 
 [Variants]
 KeyOfTheVariantTableThatIsLongerThanFiftyCharacters v1  v2
-Item1                                               x   yy
+Item1                                               007 yy
                                                     zzz w
 ";
 	readonly Application excel = new Application();
@@ -90,6 +90,7 @@ Item1                                               x   yy
 		Assert.Equal(new[] { "Target", "arm", "sim" }, rows[2]);
 		Assert.Equal(new[] { "", "", "" }, rows[3]);
 		Assert.Equal(new[] { "KeyOfTheVariantTableThatIsLongerThanFiftyCharacters", "v1", "v2" }, rows[5]);
+		Assert.Equal(new[] { "Item1", "007", "yy" }, rows[6]);
 		Assert.Equal(new[] { "", "zzz", "w" }, rows[7]);
 		Assert.Equal(ColorTranslator.ToOle(Color.Green), Sheet.Cells[1, 1].Font.Color);
 		Assert.Equal(true, Sheet.Cells[2, 1].Font.Bold);

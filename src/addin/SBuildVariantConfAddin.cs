@@ -196,6 +196,7 @@ namespace TI
                             Workbooks workBooks = appExcel.Workbooks;
                             workBooks.Add(missing);
                             Worksheet workSheet = (Worksheet)appExcel.ActiveSheet;
+                            workSheet.Columns.NumberFormat = "@";
                             string sReadLine = "";
                             int iRow = 0;
                             int iLastKeyLine = 0;
@@ -245,7 +246,6 @@ namespace TI
                             {
                                 workSheetMaxWidthRange.ColumnWidth = 50;
                             }
-                            workSheet.Columns.NumberFormat = "@";
                             Window appWindow = appExcel.ActiveWindow;
                             //Freeze 1st column
                             appWindow.SplitColumn = 1;

@@ -1,6 +1,7 @@
 // Stand-in for Excel and its interop assembly (Microsoft.Office.Interop.Excel): workbooks, sheets and cells in memory.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Microsoft.Office.Core;
 
@@ -69,7 +70,8 @@ namespace Microsoft.Office.Interop.Excel
 		readonly Worksheet sheet;
 		public readonly int Row, Column;
 		public readonly Font Font;
-		public object Value2, NumberFormat;
+		public object NumberFormat;
+		object value2;
 		public double ColumnWidth = 8.43;
 
 		internal Range(Worksheet sheet, int row, int column)
@@ -82,6 +84,15 @@ namespace Microsoft.Office.Interop.Excel
 
 		/// <summary>Cells[row, column] is one cell; Columns[column, missing] one column.</summary>
 		public Range this[object RowIndex, object ColumnIndex] => ColumnIndex is int column ? sheet.Range((int)RowIndex, column) : sheet.Range(0, (int)RowIndex);
+
+		/// <summary>As Excel enters it: text that reads as a number becomes that number, unless the cell, its column or all columns are formatted as text ("@").</summary>
+		public object Value2
+		{
+			get => value2;
+			set => value2 = value is string text && !"@".Equals(Format) && text.Any(char.IsDigit) && double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double number) ? number : value;
+		}
+
+		object Format => NumberFormat ?? (Row > 0 ? sheet.Range(0, Column).Format : Column > 0 ? sheet.Range(0, 0).Format : null);
 
 		public string Text => Value2?.ToString() ?? "";
 		public Range EntireColumn => sheet.Range(0, Column);
