@@ -79,7 +79,7 @@ namespace Microsoft.Office.Interop.Excel
 			this.sheet = sheet;
 			Row = row;
 			Column = column;
-			Font = new Font(row > 0 ? sheet.Range(0, column).Font : column > 0 ? sheet.Range(0, 0).Font : null);
+			Font = new Font(Parent?.Font);
 		}
 
 		/// <summary>Cells[row, column] is one cell; Columns[column, missing] one column.</summary>
@@ -92,7 +92,10 @@ namespace Microsoft.Office.Interop.Excel
 			set => value2 = value is string text && !"@".Equals(Format) && text.Any(char.IsDigit) && double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double number) ? number : value;
 		}
 
-		object Format => NumberFormat ?? (Row > 0 ? sheet.Range(0, Column).Format : Column > 0 ? sheet.Range(0, 0).Format : null);
+		/// <summary>The range whose font and number format hold where this one sets none: a cell's column, a column's all columns.</summary>
+		Range Parent => Row > 0 ? sheet.Range(0, Column) : Column > 0 ? sheet.Range(0, 0) : null;
+
+		object Format => NumberFormat ?? Parent?.Format;
 
 		public string Text => Value2?.ToString() ?? "";
 		public Range EntireColumn => sheet.Range(0, Column);
