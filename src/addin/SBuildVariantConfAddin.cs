@@ -13,7 +13,7 @@ namespace TI
 {
 	/// <summary>Summary description for Connect.</summary>
 	[GuidAttribute("43135AE1-5ECB-4DB9-9087-114E67FD3A96"), ProgId("SbuildVariantConfAddin.Connect")]
-	public partial class Connect:IDTExtensibility2
+	public class Connect:IDTExtensibility2
 	{
 		private CommandBarButton btnImport;
 		private CommandBarButton btnExport;
